@@ -80,9 +80,9 @@ namespace Sellerix.Probability.GlobalServices.Logics
 
         public static void Delete(IProbabilityRepositoryLibrary repo)
         {
-            var baseItemSlotTableName = repo.GetTableName<BaseItemProbability>();
+            var baseItemProbabilityTableName = repo.GetTableName<BaseItemProbability>();
 
-            var sql = $"DELETE FROM {baseItemSlotTableName}";
+            var sql = $"DELETE FROM {baseItemProbabilityTableName}";
 
             repo.BaseContext.ExecuteSql(sql);
         }

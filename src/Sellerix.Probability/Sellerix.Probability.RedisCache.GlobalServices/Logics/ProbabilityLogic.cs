@@ -120,7 +120,7 @@ namespace Sellerix.Probability.GlobalServices.Logics
 
             int count = 0;
 
-            List<BaseItemIdLevel> keyValuePairsNew = new List<BaseItemIdLevel>();
+            List<BaseItemIdLevel> baseItemIdLevels = new List<BaseItemIdLevel>();
 
             if (slotArea.HasLimit)
             {
@@ -131,7 +131,7 @@ namespace Sellerix.Probability.GlobalServices.Logics
 
                     if (baseItemCount > 0)
                     {
-                        keyValuePairsNew.Add(probabilityItem.Key);
+                        baseItemIdLevels.Add(probabilityItem.Key);
                         count += baseItemCount;
                     }
                 }
@@ -139,15 +139,15 @@ namespace Sellerix.Probability.GlobalServices.Logics
 
             while (count < slotArea.Count)
             {
-                var baseItemsIdLevel = GetRandomElement(probabilityItems, sum);
-                keyValuePairsNew.Add(baseItemsIdLevel);
+                var baseItemIdLevel = GetRandomElement(probabilityItems, sum);
+                baseItemIdLevels.Add(baseItemIdLevel);
 
-                int baseItemCount = int.Parse(baseItemsIdLevel.Value);
+                int baseItemCount = int.Parse(baseItemIdLevel.Value);
                 baseItemCount = Math.Min(slotArea.Count - count, baseItemCount);
                 count += baseItemCount;
             }
 
-            return keyValuePairsNew;
+            return baseItemIdLevels;
         }
 
         private static IList<KeyValuePair<BaseItemIdLevel, double>>
@@ -181,9 +181,9 @@ namespace Sellerix.Probability.GlobalServices.Logics
             }
 
             var containerContent = Get(baseItemIdLevel.BaseItemId, repo);
-            foreach (var baseItemId in containerContent)
+            foreach (var containedItem in containerContent)
             {
-                yield return baseItemId;
+                yield return containedItem;
             }
         }
 
