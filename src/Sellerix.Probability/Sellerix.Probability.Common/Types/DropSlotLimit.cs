@@ -15,7 +15,7 @@ namespace Sellerix.Probability.Common.Types
             Source = source;
             Limit = int.TryParse(source, NumberStyles.Integer, CultureInfo.InvariantCulture, out var limit)
                 ? limit
-                : (int?) null;
+                : null;
         }
 
         /// <summary>

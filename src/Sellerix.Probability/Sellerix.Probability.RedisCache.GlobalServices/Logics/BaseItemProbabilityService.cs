@@ -71,7 +71,7 @@ namespace Sellerix.Probability.GlobalServices.Logics
                     keyValuePair.Key.BaseItemId,
                     keyValuePair.Key.Value,
                     keyValuePair.Value,
-                    default(BaseItemSlot)));
+                    null));
             }
 
             repo.Get<IBaseItemProbabilityRepository>()

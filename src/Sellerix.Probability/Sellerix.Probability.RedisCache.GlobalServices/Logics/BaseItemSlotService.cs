@@ -7,7 +7,7 @@ using Sellerix.Probability.DAL.Repository.Base;
 namespace Sellerix.Probability.GlobalServices.Logics
 {
     /// <summary>
-    /// Сервис для работы с группами предметов, которые учавствует в расчетах выпадения предметов.
+    /// Сервис для работы с группами предметов, которые участвуют в расчетах выпадения предметов.
     /// </summary>
     public static class BaseItemSlotService
     {

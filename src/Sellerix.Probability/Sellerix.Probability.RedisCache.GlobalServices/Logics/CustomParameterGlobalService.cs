@@ -21,7 +21,7 @@ namespace Sellerix.Probability.GlobalServices.Logics
         public static void Update(IProbabilityRepositoryLibrary repo, CustomParameterType customParameterType, string value)
         {
             var customParameter = FirstOrCreate(repo, customParameterType);
-            customParameter.Value = value ;
+            customParameter.Value = value;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Sellerix.Probability.GlobalServices.Logics
         }
 
         /// <summary>
-        /// Выборка сущности настроечного параметра SellerixProbability по заданному типу. Новый объект создатся если
+        /// Выборка сущности настроечного параметра SellerixProbability по заданному типу. Новый объект создастся, если
         /// искомого параметра нет в базе данных.
         /// </summary>
         /// <param name="repo">Репозиторий хранения настроечных параметров SellerixProbability.</param>

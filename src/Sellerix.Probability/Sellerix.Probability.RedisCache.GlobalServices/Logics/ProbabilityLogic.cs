@@ -22,13 +22,13 @@ namespace Sellerix.Probability.GlobalServices.Logics
         /// </summary>
         /// <param name="dictionary">Данные о вероятностях выпадения предметов, получаемые по источникам
         /// выпадения с групп предметов.</param>
-        /// <param name="fileName">Имя файла с данными о последней обновлении вероятностей.</param>
+        /// <param name="fileName">Имя файла с данными о последнем обновлении вероятностей.</param>
         /// <param name="repo">Библиотека репозиториев доступа к данным о вероятностях выпадения предметов.</param>
-        /// <param name="redis">Интерфейс клиента Redis используемый для взаимодействия с кэшом вероятностей
+        /// <param name="redis">Интерфейс клиента Redis используемый для взаимодействия с кэшем вероятностей
         /// выпадения предметов.</param>
         /// <param name="count">Количество обновленных данных в кэше вероятностей выпадения предметов.</param>
-        /// <exception cref="Exception">Выбрасывает исключение если обновление не связи с кэшем вероятностей
-        /// прошло успешно.</exception>
+        /// <exception cref="Exception">Выбрасывает исключение если обновление кэша вероятностей
+        /// не прошло успешно.</exception>
         public static void UpdateProbability(
             IDictionary<int, List<SlotArea>> dictionary,
             string fileName,
